@@ -106,7 +106,7 @@ namespace BATCHSHIPMENTS_EOD
                 string username = "admin";
                 string password = "YOUR_ADMIN_PASSWORD";
                 String encoded = username + ":" + password;
-                System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                 byte[] encoding1 = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
                 string encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -289,7 +289,7 @@ namespace BATCHSHIPMENTS_EOD
                 try
                 {
                     string responsedup = "";
-                    string connectionstring3dup = "data source=203.0.113.20;Initial Catalog=XCarrier_Dev2;user ID=eod_user;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=True";
+                    string connectionstring3dup = System.Configuration.ConfigurationManager.ConnectionStrings["XCarrier"].ConnectionString;
                     SqlConnection mySqlConnection3 = new SqlConnection(connectionstring3dup);
                     SqlConnection con3 = new SqlConnection(connectionstring3dup);
 
@@ -390,7 +390,7 @@ namespace BATCHSHIPMENTS_EOD
                                 string username = "WSVC";
                                 string password = "YOUR_WSVC_PASSWORD";
                                 String encoded = username + ":" + password;
-                                System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                 byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -547,7 +547,7 @@ namespace BATCHSHIPMENTS_EOD
                                     username = "WSVC";
                                     password = "YOUR_WSVC_PASSWORD";
                                     encoded = username + ":" + password;
-                                    System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                    System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                     encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -668,7 +668,7 @@ namespace BATCHSHIPMENTS_EOD
                 DataSet command3 = new DataSet();
                 try
                 {
-                    string connectionstring3 = "data source=203.0.113.20;Initial Catalog=XCarrier_Dev2;user ID=eod_user;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=True";
+                    string connectionstring3 = System.Configuration.ConfigurationManager.ConnectionStrings["XCarrier"].ConnectionString;
                     SqlConnection mySqlConnection3 = new SqlConnection(connectionstring3);
                     SqlConnection con3 = new SqlConnection(connectionstring3);
 
@@ -746,7 +746,7 @@ namespace BATCHSHIPMENTS_EOD
                             string username = "WSVC";
                             string password = "YOUR_WSVC_PASSWORD";
                             String encoded = username + ":" + password;
-                            System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                            System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                             byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -865,7 +865,7 @@ namespace BATCHSHIPMENTS_EOD
                                 username = "WSVC";
                                 password = "YOUR_WSVC_PASSWORD";
                                 encoded = username + ":" + password;
-                                System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                 encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -968,7 +968,7 @@ namespace BATCHSHIPMENTS_EOD
                 DataSet command3 = new DataSet();
                 try
                 {
-                    string connectionstring3 = "data source=203.0.113.20;Initial Catalog=XCarrier_Dev2;user ID=eod_user;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=True";
+                    string connectionstring3 = System.Configuration.ConfigurationManager.ConnectionStrings["XCarrier"].ConnectionString;
                     SqlConnection mySqlConnection3 = new SqlConnection(connectionstring3);
                     SqlConnection con3 = new SqlConnection(connectionstring3);
 
@@ -1108,7 +1108,7 @@ namespace BATCHSHIPMENTS_EOD
                             string username = "WSVC";
                             string password = "YOUR_WSVC_PASSWORD";
                             String encoded = username + ":" + password;
-                            System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                            System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                             byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -1286,7 +1286,7 @@ namespace BATCHSHIPMENTS_EOD
                                 username = "WSVC";
                                 password = "YOUR_WSVC_PASSWORD";
                                 encoded = username + ":" + password;
-                                System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                 encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -1389,7 +1389,7 @@ namespace BATCHSHIPMENTS_EOD
                 DataSet command3 = new DataSet();
                 try
                 {
-                    string connectionstring3 = "data source=203.0.113.20;Initial Catalog=XCarrier_Dev2;user ID=eod_user;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=True";
+                    string connectionstring3 = System.Configuration.ConfigurationManager.ConnectionStrings["XCarrier"].ConnectionString;
                     SqlConnection mySqlConnection3 = new SqlConnection(connectionstring3);
                     SqlConnection con3 = new SqlConnection(connectionstring3);
 
@@ -1493,7 +1493,7 @@ namespace BATCHSHIPMENTS_EOD
                             string username = "WSVC";
                             string password = "YOUR_WSVC_PASSWORD";
                             String encoded = username + ":" + password;
-                            System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                            System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                             byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -1641,7 +1641,7 @@ namespace BATCHSHIPMENTS_EOD
                                 username = "WSVC";
                                 password = "YOUR_WSVC_PASSWORD";
                                 encoded = username + ":" + password;
-                                System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                 encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -1744,7 +1744,7 @@ namespace BATCHSHIPMENTS_EOD
                 DataSet command3 = new DataSet();
                 try
                 {
-                    string connectionstring3 = "data source=203.0.113.20;Initial Catalog=XCarrier_Dev2;user ID=eod_user;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=True";
+                    string connectionstring3 = System.Configuration.ConfigurationManager.ConnectionStrings["XCarrier"].ConnectionString;
                     SqlConnection mySqlConnection3 = new SqlConnection(connectionstring3);
                     SqlConnection con3 = new SqlConnection(connectionstring3);
 
@@ -1839,7 +1839,7 @@ namespace BATCHSHIPMENTS_EOD
                                 string username = "WSVC";
                                 string password = "YOUR_WSVC_PASSWORD";
                                 String encoded = username + ":" + password;
-                                System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                 byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
@@ -1983,7 +1983,7 @@ namespace BATCHSHIPMENTS_EOD
                                     username = "WSVC";
                                     password = "YOUR_WSVC_PASSWORD";
                                     encoded = username + ":" + password;
-                                    System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://203.0.113.10:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                    System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
                                     encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
