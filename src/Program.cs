@@ -251,13 +251,13 @@ namespace BATCHSHIPMENTS_EOD
 
             SmtpClient smtpClient = new SmtpClient();
             smtpClient.UseDefaultCredentials = false;
-            smtpClient.Host = "smtp.office365.com";
+            smtpClient.Host = SMTPServer;
 
 
             NetworkCredential SMTPUserInfo = new NetworkCredential();
             SMTPUserInfo.UserName = "notifications@mailer.example";
             SMTPUserInfo.Password = "YOUR_SMTP_PASSWORD";
-            smtpClient.Port = 587;
+            smtpClient.Port = Convert.ToInt32(Port);
             smtpClient.EnableSsl = true;
             smtpClient.Credentials = SMTPUserInfo;
 
