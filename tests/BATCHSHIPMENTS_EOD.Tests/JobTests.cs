@@ -178,7 +178,7 @@ public class JobTests
 
     static List<Call> Calls() => File.ReadAllLines(CallsLog).Select(l => JsonSerializer.Deserialize<Call>(l)).ToList();
 
-    static string Root()
+    internal static string Root()
     {
         var dir = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(dir, "stubs")))

@@ -11,10 +11,7 @@ public class MailTests
     [Fact]
     public void MailCustomerSendsTheFailureMailOfABatch()
     {
-        var dir = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "stubs")))
-            dir = Path.GetDirectoryName(dir);
-        var inbox = Path.Combine(dir, "stubs", "mail", "maildir", "new");
+        var inbox = Path.Combine(JobTests.Root(), "stubs", "mail", "maildir", "new");
         var before = Directory.GetFiles(inbox);
 
         new Batch_EOD().MailCustomer("ZPWUPD refused the order", "localhost", "2525", "", "", "B-77");
