@@ -1,4 +1,3 @@
-#!/usr/bin/env python3
 """Stand-in for the ERP's SOAP web service (its `run` call), on 127.0.0.1:28880, for this machine only.
 
 It numbers and keeps the purchase invoices it is sent (ZPW_PIHBT, ZPWPIH, ZPWUPD), keeps the tracking lines
