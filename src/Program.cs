@@ -141,7 +141,7 @@ namespace BATCHSHIPMENTS_EOD
                         sw.Write(ex.Message);
                     }
                 }
-                if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                 {
 
                     Stream getResponse = resp.GetResponseStream();
@@ -435,7 +435,7 @@ namespace BATCHSHIPMENTS_EOD
                                     }
                                 }
 
-                                if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     Stream getResponse = resp.GetResponseStream();
                                     Encoding encRespoen = Encoding.GetEncoding("utf-8");
@@ -579,7 +579,7 @@ namespace BATCHSHIPMENTS_EOD
                                     {
                                     }
 
-                                    if (resp1.StatusCode == System.Net.HttpStatusCode.OK)
+                                    if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         getResponse = resp1.GetResponseStream();
                                         encRespoen = Encoding.GetEncoding("utf-8");
@@ -791,7 +791,7 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                             }
 
-                            if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                            if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 Stream getResponse = resp.GetResponseStream();
                                 Encoding encRespoen = Encoding.GetEncoding("utf-8");
@@ -897,7 +897,7 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                 }
 
-                                if (resp1.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     getResponse = resp1.GetResponseStream();
                                     encRespoen = Encoding.GetEncoding("utf-8");
@@ -1153,7 +1153,7 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                             }
 
-                            if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                            if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 Stream getResponse = resp.GetResponseStream();
                                 Encoding encRespoen = Encoding.GetEncoding("utf-8");
@@ -1318,7 +1318,7 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                 }
 
-                                if (resp1.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     getResponse = resp1.GetResponseStream();
                                     encRespoen = Encoding.GetEncoding("utf-8");
@@ -1538,7 +1538,7 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                             }
 
-                            if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                            if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 Stream getResponse = resp.GetResponseStream();
                                 Encoding encRespoen = Encoding.GetEncoding("utf-8");
@@ -1673,7 +1673,7 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                 }
 
-                                if (resp1.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     getResponse = resp1.GetResponseStream();
                                     encRespoen = Encoding.GetEncoding("utf-8");
@@ -1884,7 +1884,7 @@ namespace BATCHSHIPMENTS_EOD
                                     }
                                 }
 
-                                if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     Stream getResponse = resp.GetResponseStream();
                                     Encoding encRespoen = Encoding.GetEncoding("utf-8");
@@ -2015,7 +2015,7 @@ namespace BATCHSHIPMENTS_EOD
                                     {
                                     }
 
-                                    if (resp1.StatusCode == System.Net.HttpStatusCode.OK)
+                                    if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         getResponse = resp1.GetResponseStream();
                                         encRespoen = Encoding.GetEncoding("utf-8");

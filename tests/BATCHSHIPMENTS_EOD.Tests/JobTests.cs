@@ -20,6 +20,8 @@ public class JobTests
 
     static readonly string CallsLog = Path.Combine(Root(), "stubs", "webservice", "calls.log");
     static readonly DateTime Today = DateTime.Today.AddHours(9);
+    // Where a step keeps its last error (a plain file name in the working directory on Linux).
+    const string ExceptionFile = @"C:\Quabenix\PurchaseInvoice\Exception\exceptionresult.xml";
 
     public JobTests()
     {
@@ -27,6 +29,7 @@ public class JobTests
                                       "XCARRIER_SUPPLIER_PACKINGITEMS_MASTER", "XCARRIER_EDI_BATCH_STANDARD" })
             Execute("DELETE FROM " + table);
         File.WriteAllText(CallsLog, "");
+        File.Delete(ExceptionFile);
     }
 
     [Fact]
@@ -48,6 +51,21 @@ public class JobTests
         Assert.Equal(new[] { "MAT-1 1Z001", "MAT-2 1Z001" }, calls[1].lines.Select(l => l["ZITMREF"] + " " + l["ZTRACKCODE"]).OrderBy(s => s));
         Assert.Equal(new[] { "MAT-1 MANIFESTEDUP", "MAT-2 MANIFESTEDUP", "MAT-3 ", "MAT-4 " },
                      Rows("SELECT MATERIALID, HTSCODE FROM XCARRIER_SUPPLIER_BATCH_SHIPMENTS ORDER BY MATERIALID"));
+    }
+
+    [Fact]
+    public void BatchInvoiceGoesOnToTheNextBatchWhenTheServiceRefusesOne()
+    {
+        AddShipment("S1", "PO-10", "1Z001");
+        // The request goes out with the & as it is, and the service refuses it.
+        AddBatchLine("B1", "PO-10", "M&S-1", "10", "2", "1Z001", "Shipped", Today);
+        AddBatchLine("B2", "PO-10", "MAT-2", "20", "3", "1Z001", "Shipped", Today);
+
+        new Batch_EOD().CreateBatchPurchaseInvoiceNew();
+
+        Assert.Equal(new[] { "ZPW_PIHBT", "ZPW_INBTRK" }, Calls().Select(c => c.publicName));
+        Assert.Equal(new[] { "M&S-1 ", "MAT-2 MANIFESTEDUP" }, Rows("SELECT MATERIALID, HTSCODE FROM XCARRIER_SUPPLIER_BATCH_SHIPMENTS ORDER BY MATERIALID"));
+        Assert.False(File.Exists(ExceptionFile));
     }
 
     [Fact]
