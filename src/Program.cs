@@ -1033,6 +1033,8 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                                 filter = filter.Substring(0, filter.Length - 1);
                             }
+                            else
+                                continue; // no packages yet: nothing to invoice, the shipment stays for a later run
 
                             firstSqlCommand7 = "select distinct ITEMNUM, sum(PARTIAL_QUANTITY)as PARTIAL_QUANTITY,PRODUCT_NUM from XCARRIER_SUPPLIER_PACKINGITEMS_MASTER where HANDLING_UNIT in (" + filter + ") group by ITEMNUM,PRODUCT_NUM";
                             var firstSqlCommand5 = new SqlDataAdapter(firstSqlCommand7, mySqlConnection3);

@@ -86,6 +86,20 @@ public class JobTests
     }
 
     [Fact]
+    public void GroupedInvoiceGoesOnPastAShipmentWithoutPackages()
+    {
+        AddShipment("S0", "PO-21", "1Z110");
+        AddShipment("S1", "PO-20", "1Z100");
+        AddPackage("S1", "HU1", "1Z101", ("ITM-A", "1", 2));
+
+        new Batch_EOD().CreatePurchaseInvoiceUPdatedByGroup();
+
+        Assert.Equal(new[] { "ZPWUPD", "ZPWPOTRACK" }, Calls().Select(c => c.publicName));
+        Assert.Equal(new[] { "S0 ", "S1 MANIFESTEDUP" }, Rows("SELECT SHIPPING_NUM, LATITUDE FROM XCARRIER_SUPPLIER_SHIPMENTS ORDER BY SHIPPING_NUM"));
+        Assert.False(File.Exists(ExceptionFile));
+    }
+
+    [Fact]
     public void GroupedInvoiceTakesAnAutoItemFromTheOrderInTheErp()
     {
         // PO-1001 is an order of stubs/webservice/orders.xml: item ITM-100, line 1000, quantity 10.
