@@ -483,6 +483,19 @@ namespace BATCHSHIPMENTS_EOD
                                         }
                                         catch (Exception ex)
                                         {
+                                            con3.Close();
+                                            try
+                                            {
+                                                string plocpackout = @"C:\Quabenix\PurchaseInvoice\Exception";
+                                                StreamWriter partialinfolocpackoutl = new StreamWriter(plocpackout + "\\exceptionresult.xml");
+                                                using (partialinfolocpackoutl)
+                                                {
+                                                    partialinfolocpackoutl.Write(ex.Message.ToString());
+                                                }
+                                            }
+                                            catch (Exception exc)
+                                            {
+                                            }
                                         }
                                     }
 
@@ -818,6 +831,19 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                                 catch (Exception ex)
                                 {
+                                    con3.Close();
+                                    try
+                                    {
+                                        string plocpackout = @"C:\Quabenix\PurchaseInvoice\Exception";
+                                        StreamWriter partialinfolocpackoutl = new StreamWriter(plocpackout + "\\exceptionresult.xml");
+                                        using (partialinfolocpackoutl)
+                                        {
+                                            partialinfolocpackoutl.Write(ex.Message.ToString());
+                                        }
+                                    }
+                                    catch (Exception exc)
+                                    {
+                                    }
                                 }
                                 bodyreq = "";
                                 bodyreq += @"<?xml version=""1.0"" encoding=""utf-8""?>" + Environment.NewLine;
@@ -1194,6 +1220,19 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                                 catch (Exception ex)
                                 {
+                                    con3.Close();
+                                    try
+                                    {
+                                        string plocpackout = @"C:\Quabenix\PurchaseInvoice\Exception";
+                                        StreamWriter partialinfolocpackoutl = new StreamWriter(plocpackout + "\\exceptionresult.xml");
+                                        using (partialinfolocpackoutl)
+                                        {
+                                            partialinfolocpackoutl.Write(ex.Message.ToString());
+                                        }
+                                    }
+                                    catch (Exception exc)
+                                    {
+                                    }
                                 }
                                 bodyreq = "";
                                 bodyreq += @"<?xml version=""1.0"" encoding=""utf-8""?>" + Environment.NewLine;
@@ -1574,6 +1613,19 @@ namespace BATCHSHIPMENTS_EOD
                                 }
                                 catch (Exception ex)
                                 {
+                                    con3.Close();
+                                    try
+                                    {
+                                        string plocpackout = @"C:\Quabenix\PurchaseInvoice\Exception";
+                                        StreamWriter partialinfolocpackoutl = new StreamWriter(plocpackout + "\\exceptionresult.xml");
+                                        using (partialinfolocpackoutl)
+                                        {
+                                            partialinfolocpackoutl.Write(ex.Message.ToString());
+                                        }
+                                    }
+                                    catch (Exception exc)
+                                    {
+                                    }
                                 }
                                 bodyreq = "";
                                 bodyreq += @"<?xml version=""1.0"" encoding=""utf-8""?>" + Environment.NewLine;
@@ -1922,6 +1974,19 @@ namespace BATCHSHIPMENTS_EOD
                                     }
                                     catch (Exception ex)
                                     {
+                                        con3.Close();
+                                        try
+                                        {
+                                            string plocpackout = @"C:\Quabenix\PurchaseInvoice\Exception";
+                                            StreamWriter partialinfolocpackoutl = new StreamWriter(plocpackout + "\\exceptionresult.xml");
+                                            using (partialinfolocpackoutl)
+                                            {
+                                                partialinfolocpackoutl.Write(ex.Message.ToString());
+                                            }
+                                        }
+                                        catch (Exception exc)
+                                        {
+                                        }
                                     }
 
                                     //---------------------------trackingnumber

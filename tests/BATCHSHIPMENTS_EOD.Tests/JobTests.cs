@@ -6,6 +6,8 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
 using BATCHSHIPMENTS_EOD;
 using Xunit;
 
@@ -66,6 +68,31 @@ public class JobTests
         Assert.Equal(new[] { "ZPW_PIHBT", "ZPW_INBTRK" }, Calls().Select(c => c.publicName));
         Assert.Equal(new[] { "M&S-1 ", "MAT-2 MANIFESTEDUP" }, Rows("SELECT MATERIALID, HTSCODE FROM XCARRIER_SUPPLIER_BATCH_SHIPMENTS ORDER BY MATERIALID"));
         Assert.False(File.Exists(ExceptionFile));
+    }
+
+    [Fact]
+    public void BatchInvoiceKeepsTheErrorOfAMarkThatFails()
+    {
+        AddShipment("S1", "PO-10", "1Z001");
+        AddBatchLine("B1", "PO-10", "MAT-1", "10", "2", "1Z001", "Shipped", Today);
+        // Another session holds the lines; the step's UPDATE waits for them and is cancelled.
+        var holder = Connect();
+        holder.Open();
+        new SqlCommand("BEGIN; LOCK TABLE XCARRIER_SUPPLIER_BATCH_SHIPMENTS IN SHARE MODE", holder).ExecuteNonQuery();
+        var cancel = Task.Run(() =>
+        {
+            for (int i = 0; i < 100 && !Rows("SELECT pg_cancel_backend(pid) FROM pg_stat_activity WHERE wait_event_type = 'Lock'").Any(); i++)
+                Thread.Sleep(100);
+        });
+
+        new Batch_EOD().CreateBatchPurchaseInvoiceNew();
+        cancel.Wait();
+        new SqlCommand("ROLLBACK", holder).ExecuteNonQuery();
+        holder.Close();
+
+        Assert.Equal(new[] { "ZPW_PIHBT", "ZPW_INBTRK" }, Calls().Select(c => c.publicName));
+        Assert.Equal(new[] { "MAT-1 " }, Rows("SELECT MATERIALID, HTSCODE FROM XCARRIER_SUPPLIER_BATCH_SHIPMENTS"));
+        Assert.Contains("canceling statement", File.ReadAllText(ExceptionFile));
     }
 
     [Fact]
