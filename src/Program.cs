@@ -148,6 +148,7 @@ namespace BATCHSHIPMENTS_EOD
                     Encoding encRespoen = Encoding.GetEncoding("utf-8");
                     StreamReader readStream = new StreamReader(getResponse);
                     String userreturnvalue = readStream.ReadToEnd();
+                    resp.Close();
                     sw = new StreamWriter("C:\\Quabenix\\BackUp\\InboundResponse.xml");
                     using (sw)
                     {
@@ -441,6 +442,7 @@ namespace BATCHSHIPMENTS_EOD
                                     Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                     StreamReader readStream = new StreamReader(getResponse);
                                     String responseutf8 = readStream.ReadToEnd();
+                                    resp.Close();
 
                                     System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
                                     resultreuest.LoadXml(responseutf8.ToString());
@@ -598,6 +600,7 @@ namespace BATCHSHIPMENTS_EOD
                                         encRespoen = Encoding.GetEncoding("utf-8");
                                         readStream = new StreamReader(getResponse);
                                         responseutf8 = readStream.ReadToEnd();
+                                        resp1.Close();
 
                                         resultreuest = new System.Xml.XmlDocument();
                                         resultreuest.LoadXml(responseutf8.ToString());
@@ -810,6 +813,7 @@ namespace BATCHSHIPMENTS_EOD
                                 Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                 StreamReader readStream = new StreamReader(getResponse);
                                 String responseutf8 = readStream.ReadToEnd();
+                                resp.Close();
 
                                 System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
                                 resultreuest.LoadXml(responseutf8.ToString());
@@ -929,6 +933,7 @@ namespace BATCHSHIPMENTS_EOD
                                     encRespoen = Encoding.GetEncoding("utf-8");
                                     readStream = new StreamReader(getResponse);
                                     responseutf8 = readStream.ReadToEnd();
+                                    resp1.Close();
 
                                     resultreuest = new System.Xml.XmlDocument();
                                     resultreuest.LoadXml(responseutf8.ToString());
@@ -1187,6 +1192,7 @@ namespace BATCHSHIPMENTS_EOD
                                 Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                 StreamReader readStream = new StreamReader(getResponse);
                                 String responseutf8 = readStream.ReadToEnd();
+                                resp.Close();
 
                                 System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
                                 resultreuest.LoadXml(responseutf8.ToString());
@@ -1365,6 +1371,7 @@ namespace BATCHSHIPMENTS_EOD
                                     encRespoen = Encoding.GetEncoding("utf-8");
                                     readStream = new StreamReader(getResponse);
                                     responseutf8 = readStream.ReadToEnd();
+                                    resp1.Close();
 
                                     resultreuest = new System.Xml.XmlDocument();
                                     resultreuest.LoadXml(responseutf8.ToString());
@@ -1585,6 +1592,7 @@ namespace BATCHSHIPMENTS_EOD
                                 Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                 StreamReader readStream = new StreamReader(getResponse);
                                 String responseutf8 = readStream.ReadToEnd();
+                                resp.Close();
 
                                 System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
                                 resultreuest.LoadXml(responseutf8.ToString());
@@ -1733,6 +1741,7 @@ namespace BATCHSHIPMENTS_EOD
                                     encRespoen = Encoding.GetEncoding("utf-8");
                                     readStream = new StreamReader(getResponse);
                                     responseutf8 = readStream.ReadToEnd();
+                                    resp1.Close();
 
                                     resultreuest = new System.Xml.XmlDocument();
                                     resultreuest.LoadXml(responseutf8.ToString());
@@ -1944,6 +1953,7 @@ namespace BATCHSHIPMENTS_EOD
                                     Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                     StreamReader readStream = new StreamReader(getResponse);
                                     String responseutf8 = readStream.ReadToEnd();
+                                    resp.Close();
 
                                     System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
                                     resultreuest.LoadXml(responseutf8.ToString());
@@ -2088,6 +2098,7 @@ namespace BATCHSHIPMENTS_EOD
                                         encRespoen = Encoding.GetEncoding("utf-8");
                                         readStream = new StreamReader(getResponse);
                                         responseutf8 = readStream.ReadToEnd();
+                                        resp1.Close();
 
                                         resultreuest = new System.Xml.XmlDocument();
                                         resultreuest.LoadXml(responseutf8.ToString());
