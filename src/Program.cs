@@ -43,7 +43,7 @@ namespace BATCHSHIPMENTS_EOD
                 TempString = TempString.Replace("&", "&amp;");
                 TempString = TempString.Replace("<", "&lt;");
                 TempString = TempString.Replace(">", "&gt;");
-                TempString = TempString.Replace("\\", "&quot;");
+                TempString = TempString.Replace("\"", "&quot;");
                 TempString = TempString.Replace("'", "&apos;");
                 TempString = TempString.Replace("(", "");
                 TempString = TempString.Replace(")", "");
