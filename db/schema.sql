@@ -1,4 +1,4 @@
--- The tables that src/Program.cs reads and updates, with just the columns it names.
+-- The tables that src/Batch_EOD.cs reads and updates, with just the columns it names.
 CREATE SCHEMA IF NOT EXISTS dbo;
 
 CREATE TABLE IF NOT EXISTS dbo.XCARRIER_SUPPLIER_BATCH_SHIPMENTS (

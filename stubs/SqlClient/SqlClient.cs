@@ -1,5 +1,5 @@
 // Stand-in for System.Data.SqlClient: SQL Server can't be had on these machines, so these few members,
-// the ones Program.cs calls, hand every statement unchanged to PostgreSQL through Npgsql.
+// the ones Batch_EOD.cs calls, hand every statement unchanged to PostgreSQL through Npgsql.
 using System.Data.Common;
 using Npgsql;
 
