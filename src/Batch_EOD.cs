@@ -105,9 +105,7 @@ namespace BATCHSHIPMENTS_EOD
 
                 string username = "admin";
                 string password = "YOUR_ADMIN_PASSWORD";
-                String encoded = username + ":" + password;
                 System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                byte[] encoding1 = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
                 string encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
 
@@ -145,7 +143,6 @@ namespace BATCHSHIPMENTS_EOD
                 {
 
                     Stream getResponse = resp.GetResponseStream();
-                    Encoding encRespoen = Encoding.GetEncoding("utf-8");
                     StreamReader readStream = new StreamReader(getResponse);
                     String userreturnvalue = readStream.ReadToEnd();
                     resp.Close();
@@ -159,9 +156,8 @@ namespace BATCHSHIPMENTS_EOD
                     result = xDoc.GetElementsByTagName("resultXml")[0].InnerText;
                 }
 
-                string stuff = result.ToString();
                 System.Xml.XmlDocument data = new System.Xml.XmlDocument();
-                System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(new System.IO.StringReader(stuff));
+                System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(new System.IO.StringReader(result));
 
                 data.Load(reader);
                 XmlNodeList ndlist = data.SelectNodes("RESULT/TAB/LIN");
@@ -208,7 +204,6 @@ namespace BATCHSHIPMENTS_EOD
         {
             try
             {
-                String quer = "";
                 string path1 = @"C:\Quabenix\PurchaseInvoice\1.txt";
                 query = Regex.Replace(query ?? "", "(<password[^>]*>).*?(</password>)", "$1*****$2");
                 using (StreamWriter writer = new StreamWriter(path1, true))
@@ -225,8 +220,6 @@ namespace BATCHSHIPMENTS_EOD
 
         public void MailCustomer(string strException, string SMTPServer, string Port, string FromMail, string ToMail, string batch)
         {
-            string strMessage = "";
-            string cc = "";
             string strBody = "";
 
             FromMail = "notifications@mailer.example";
@@ -278,7 +271,7 @@ namespace BATCHSHIPMENTS_EOD
         {
             try
             {
-                string creatpi = "", bodyreq = "";
+                string bodyreq = "";
                 DateTime day = DateTime.Today.AddDays(-6);
                 var startday = day.ToString("yyyy-MM-dd");
                 string starttime = "00:00:00";
@@ -289,7 +282,6 @@ namespace BATCHSHIPMENTS_EOD
                 string queryupdate = "";
                 try
                 {
-                    string responsedup = "";
                     string connectionstring3dup = System.Configuration.ConfigurationManager.ConnectionStrings["XCarrier"].ConnectionString;
                     SqlConnection mySqlConnection3 = new SqlConnection(connectionstring3dup);
                     SqlConnection con3 = new SqlConnection(connectionstring3dup);
@@ -386,13 +378,10 @@ namespace BATCHSHIPMENTS_EOD
                                 }
 
 
-                                string result1 = null;
                                 string result = null;
                                 string username = "WSVC";
                                 string password = "YOUR_WSVC_PASSWORD";
-                                String encoded = username + ":" + password;
                                 System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                 String encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -439,7 +428,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     Stream getResponse = resp.GetResponseStream();
-                                    Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                     StreamReader readStream = new StreamReader(getResponse);
                                     String responseutf8 = readStream.ReadToEnd();
                                     resp.Close();
@@ -561,9 +549,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                     username = "WSVC";
                                     password = "YOUR_WSVC_PASSWORD";
-                                    encoded = username + ":" + password;
                                     System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                    encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                     encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -597,7 +583,6 @@ namespace BATCHSHIPMENTS_EOD
                                     if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         getResponse = resp1.GetResponseStream();
-                                        encRespoen = Encoding.GetEncoding("utf-8");
                                         readStream = new StreamReader(getResponse);
                                         responseutf8 = readStream.ReadToEnd();
                                         resp1.Close();
@@ -651,7 +636,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
                 }
 
-                String resultfinal = creatpi.ToString();
             }
             catch (Exception ex)
             {
@@ -674,7 +658,7 @@ namespace BATCHSHIPMENTS_EOD
         {
             try
             {
-                string creatpi = "", bodyreq = "";
+                string bodyreq = "";
                 DateTime day = DateTime.Today.AddDays(-6);
                 var startday = day.ToString("yyyy-MM-dd");
                 string starttime = "00:00:00";
@@ -757,13 +741,10 @@ namespace BATCHSHIPMENTS_EOD
                             bodyreq += "</soapenv:Body>" + Environment.NewLine;
                             bodyreq += "</soapenv:Envelope>" + Environment.NewLine;
                             addquery(bodyreq);
-                            string result1 = null;
                             string result = null;
                             string username = "WSVC";
                             string password = "YOUR_WSVC_PASSWORD";
-                            String encoded = username + ":" + password;
                             System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                            byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                             String encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -810,7 +791,6 @@ namespace BATCHSHIPMENTS_EOD
                             if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 Stream getResponse = resp.GetResponseStream();
-                                Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                 StreamReader readStream = new StreamReader(getResponse);
                                 String responseutf8 = readStream.ReadToEnd();
                                 resp.Close();
@@ -894,9 +874,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                 username = "WSVC";
                                 password = "YOUR_WSVC_PASSWORD";
-                                encoded = username + ":" + password;
                                 System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                 encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -930,7 +908,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     getResponse = resp1.GetResponseStream();
-                                    encRespoen = Encoding.GetEncoding("utf-8");
                                     readStream = new StreamReader(getResponse);
                                     responseutf8 = readStream.ReadToEnd();
                                     resp1.Close();
@@ -965,7 +942,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
                 }
 
-                String resultfinal = creatpi.ToString();
             }
             catch (Exception ex)
             {
@@ -1136,13 +1112,10 @@ namespace BATCHSHIPMENTS_EOD
                             }
 
 
-                            string result1 = null;
                             string result = null;
                             string username = "WSVC";
                             string password = "YOUR_WSVC_PASSWORD";
-                            String encoded = username + ":" + password;
                             System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                            byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                             String encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -1189,7 +1162,6 @@ namespace BATCHSHIPMENTS_EOD
                             if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 Stream getResponse = resp.GetResponseStream();
-                                Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                 StreamReader readStream = new StreamReader(getResponse);
                                 String responseutf8 = readStream.ReadToEnd();
                                 resp.Close();
@@ -1332,9 +1304,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                 username = "WSVC";
                                 password = "YOUR_WSVC_PASSWORD";
-                                encoded = username + ":" + password;
                                 System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                 encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -1368,7 +1338,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     getResponse = resp1.GetResponseStream();
-                                    encRespoen = Encoding.GetEncoding("utf-8");
                                     readStream = new StreamReader(getResponse);
                                     responseutf8 = readStream.ReadToEnd();
                                     resp1.Close();
@@ -1403,7 +1372,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
                 }
 
-                String resultfinal = creatpi.ToString();
             }
             catch (Exception ex)
             {
@@ -1428,12 +1396,6 @@ namespace BATCHSHIPMENTS_EOD
             try
             {
                 string creatpi = "", bodyreq = "";
-                DateTime day = DateTime.Today;
-                var startday = day.ToString("yyyy-MM-dd");
-                string starttime = "00:00:00";
-                string endtime = "23:59:59";
-                DateTime now = DateTime.Now.Date;
-                var currentday = now.ToString("yyyy-MM-dd");
                 DataSet command3 = new DataSet();
                 try
                 {
@@ -1485,13 +1447,9 @@ namespace BATCHSHIPMENTS_EOD
                             bodyreq += "<TAB ID=\"GRP1\">" + Environment.NewLine;
                             //POLINES
                             int count = 1;
-                            DataSet command4 = new DataSet();
-                            DataSet command5 = new DataSet();
                             DataSet command6 = new DataSet();
-                            var firstSqlCommand7 = "";
                             string query = "";
                             query = "select * from XCARRIER_EDI_BATCH_STANDARD where PONo=@pono and PIStatus is NULL and  BatchNo is NULL ";
-                            firstSqlCommand7 = "";
                             var firstSqlCommand6 = new SqlDataAdapter(query, mySqlConnection3);
                             firstSqlCommand6.SelectCommand.Parameters.AddWithValue("@pono", command3.Tables[0].Rows[n]["PONo"].ToString());
                             firstSqlCommand6.Fill(command6);
@@ -1536,13 +1494,10 @@ namespace BATCHSHIPMENTS_EOD
                             }
 
 
-                            string result1 = null;
                             string result = null;
                             string username = "WSVC";
                             string password = "YOUR_WSVC_PASSWORD";
-                            String encoded = username + ":" + password;
                             System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                            byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                             String encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -1589,7 +1544,6 @@ namespace BATCHSHIPMENTS_EOD
                             if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 Stream getResponse = resp.GetResponseStream();
-                                Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                 StreamReader readStream = new StreamReader(getResponse);
                                 String responseutf8 = readStream.ReadToEnd();
                                 resp.Close();
@@ -1702,9 +1656,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                 username = "WSVC";
                                 password = "YOUR_WSVC_PASSWORD";
-                                encoded = username + ":" + password;
                                 System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                 encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -1738,7 +1690,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     getResponse = resp1.GetResponseStream();
-                                    encRespoen = Encoding.GetEncoding("utf-8");
                                     readStream = new StreamReader(getResponse);
                                     responseutf8 = readStream.ReadToEnd();
                                     resp1.Close();
@@ -1773,7 +1724,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
                 }
 
-                String resultfinal = creatpi.ToString();
             }
             catch (Exception ex)
             {
@@ -1797,13 +1747,7 @@ namespace BATCHSHIPMENTS_EOD
         {
             try
             {
-                string creatpi = "", bodyreq = "";
-                DateTime day = DateTime.Today.AddDays(-6);
-                var startday = day.ToString("yyyy-MM-dd");
-                string starttime = "00:00:00";
-                string endtime = "23:59:59";
-                DateTime now = DateTime.Now.Date;
-                var currentday = now.ToString("yyyy-MM-dd");
+                string bodyreq = "";
                 DataSet command3 = new DataSet();
                 try
                 {
@@ -1897,13 +1841,10 @@ namespace BATCHSHIPMENTS_EOD
                                 }
 
 
-                                string result1 = null;
                                 string result = null;
                                 string username = "WSVC";
                                 string password = "YOUR_WSVC_PASSWORD";
-                                String encoded = username + ":" + password;
                                 System.Net.HttpWebRequest req11 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                byte[] encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                 String encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -1950,7 +1891,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (resp != null && resp.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     Stream getResponse = resp.GetResponseStream();
-                                    Encoding encRespoen = Encoding.GetEncoding("utf-8");
                                     StreamReader readStream = new StreamReader(getResponse);
                                     String responseutf8 = readStream.ReadToEnd();
                                     resp.Close();
@@ -2059,9 +1999,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                     username = "WSVC";
                                     password = "YOUR_WSVC_PASSWORD";
-                                    encoded = username + ":" + password;
                                     System.Net.HttpWebRequest req12 = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["WebServiceUrl"]);
-                                    encoding = System.Text.Encoding.UTF8.GetBytes(encoded.ToCharArray());
 
 
                                     encodedCredentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
@@ -2095,7 +2033,6 @@ namespace BATCHSHIPMENTS_EOD
                                     if (resp1 != null && resp1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         getResponse = resp1.GetResponseStream();
-                                        encRespoen = Encoding.GetEncoding("utf-8");
                                         readStream = new StreamReader(getResponse);
                                         responseutf8 = readStream.ReadToEnd();
                                         resp1.Close();
@@ -2149,7 +2086,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
                 }
 
-                String resultfinal = creatpi.ToString();
             }
             catch (Exception ex)
             {
