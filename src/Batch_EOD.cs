@@ -432,8 +432,8 @@ namespace BATCHSHIPMENTS_EOD
                                     String responseutf8 = readStream.ReadToEnd();
                                     resp.Close();
 
-                                    System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
-                                    resultreuest.LoadXml(responseutf8.ToString());
+                                    System.Xml.XmlDocument responsexml = new System.Xml.XmlDocument();
+                                    responsexml.LoadXml(responseutf8);
                                     addquery(responseutf8.ToString());
 
                                     try
@@ -587,10 +587,10 @@ namespace BATCHSHIPMENTS_EOD
                                         responseutf8 = readStream.ReadToEnd();
                                         resp1.Close();
 
-                                        resultreuest = new System.Xml.XmlDocument();
-                                        resultreuest.LoadXml(responseutf8.ToString());
+                                        responsexml = new System.Xml.XmlDocument();
+                                        responsexml.LoadXml(responseutf8);
                                         addquery(responseutf8.ToString());
-                                        result = resultreuest.GetElementsByTagName("resultXml")[0].InnerText;
+                                        result = responsexml.GetElementsByTagName("resultXml")[0].InnerText;
 
                                         try
                                         {
@@ -795,8 +795,8 @@ namespace BATCHSHIPMENTS_EOD
                                 String responseutf8 = readStream.ReadToEnd();
                                 resp.Close();
 
-                                System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
-                                resultreuest.LoadXml(responseutf8.ToString());
+                                System.Xml.XmlDocument responsexml = new System.Xml.XmlDocument();
+                                responsexml.LoadXml(responseutf8);
                                 addquery(responseutf8.ToString());
                                 //Add database update 
                                 try
@@ -912,10 +912,10 @@ namespace BATCHSHIPMENTS_EOD
                                     responseutf8 = readStream.ReadToEnd();
                                     resp1.Close();
 
-                                    resultreuest = new System.Xml.XmlDocument();
-                                    resultreuest.LoadXml(responseutf8.ToString());
+                                    responsexml = new System.Xml.XmlDocument();
+                                    responsexml.LoadXml(responseutf8);
                                     addquery(responseutf8.ToString());
-                                    result = resultreuest.GetElementsByTagName("resultXml")[0].InnerText;
+                                    result = responsexml.GetElementsByTagName("resultXml")[0].InnerText;
                                 }
                             }
 
@@ -1166,8 +1166,8 @@ namespace BATCHSHIPMENTS_EOD
                                 String responseutf8 = readStream.ReadToEnd();
                                 resp.Close();
 
-                                System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
-                                resultreuest.LoadXml(responseutf8.ToString());
+                                System.Xml.XmlDocument responsexml = new System.Xml.XmlDocument();
+                                responsexml.LoadXml(responseutf8);
                                 addquery(responseutf8.ToString());
                                 if (responseutf8.Contains("|Creation of"))
                                 {
@@ -1342,10 +1342,10 @@ namespace BATCHSHIPMENTS_EOD
                                     responseutf8 = readStream.ReadToEnd();
                                     resp1.Close();
 
-                                    resultreuest = new System.Xml.XmlDocument();
-                                    resultreuest.LoadXml(responseutf8.ToString());
+                                    responsexml = new System.Xml.XmlDocument();
+                                    responsexml.LoadXml(responseutf8);
                                     addquery(responseutf8.ToString());
-                                    result = resultreuest.GetElementsByTagName("resultXml")[0].InnerText;
+                                    result = responsexml.GetElementsByTagName("resultXml")[0].InnerText;
                                 }
                             }
 
@@ -1548,8 +1548,8 @@ namespace BATCHSHIPMENTS_EOD
                                 String responseutf8 = readStream.ReadToEnd();
                                 resp.Close();
 
-                                System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
-                                resultreuest.LoadXml(responseutf8.ToString());
+                                System.Xml.XmlDocument responsexml = new System.Xml.XmlDocument();
+                                responsexml.LoadXml(responseutf8);
                                 addquery(responseutf8.ToString());
                                 if (responseutf8.Contains("|Creation of"))
                                 {
@@ -1694,10 +1694,10 @@ namespace BATCHSHIPMENTS_EOD
                                     responseutf8 = readStream.ReadToEnd();
                                     resp1.Close();
 
-                                    resultreuest = new System.Xml.XmlDocument();
-                                    resultreuest.LoadXml(responseutf8.ToString());
+                                    responsexml = new System.Xml.XmlDocument();
+                                    responsexml.LoadXml(responseutf8);
                                     addquery(responseutf8.ToString());
-                                    result = resultreuest.GetElementsByTagName("resultXml")[0].InnerText;
+                                    result = responsexml.GetElementsByTagName("resultXml")[0].InnerText;
                                 }
                             }
 
@@ -1895,8 +1895,8 @@ namespace BATCHSHIPMENTS_EOD
                                     String responseutf8 = readStream.ReadToEnd();
                                     resp.Close();
 
-                                    System.Xml.XmlDocument resultreuest = new System.Xml.XmlDocument();
-                                    resultreuest.LoadXml(responseutf8.ToString());
+                                    System.Xml.XmlDocument responsexml = new System.Xml.XmlDocument();
+                                    responsexml.LoadXml(responseutf8);
                                     addquery(responseutf8.ToString());
 
                                     try
@@ -2037,10 +2037,10 @@ namespace BATCHSHIPMENTS_EOD
                                         responseutf8 = readStream.ReadToEnd();
                                         resp1.Close();
 
-                                        resultreuest = new System.Xml.XmlDocument();
-                                        resultreuest.LoadXml(responseutf8.ToString());
+                                        responsexml = new System.Xml.XmlDocument();
+                                        responsexml.LoadXml(responseutf8);
                                         addquery(responseutf8.ToString());
-                                        result = resultreuest.GetElementsByTagName("resultXml")[0].InnerText;
+                                        result = responsexml.GetElementsByTagName("resultXml")[0].InnerText;
 
                                         try
                                         {
