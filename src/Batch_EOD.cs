@@ -459,16 +459,16 @@ namespace BATCHSHIPMENTS_EOD
                                             string squery44 = "UPDATE XCARRIER_SUPPLIER_BATCH_SHIPMENTS SET HTSCODE='MANIFESTEDUP' WHERE REQUESTNO=@requestno AND MATERIALID=@materialid AND SHIPTOADDRESSLINE3=@shiptoaddressline3 AND QTY=@qty and scannedbatchid=@scannedbatchid";
 
 
-                                            SqlCommand insertCommand2 = new SqlCommand(squery44, con3);
-                                            insertCommand2.Parameters.AddWithValue("@requestno", command3dup.Tables[0].Rows[od]["REQUESTNO"].ToString());
-                                            insertCommand2.Parameters.AddWithValue("@materialid", command3dup.Tables[0].Rows[od]["MATERIALID"].ToString());
-                                            insertCommand2.Parameters.AddWithValue("@shiptoaddressline3", command3dup.Tables[0].Rows[od]["SHIPTOADDRESSLINE3"].ToString());
-                                            insertCommand2.Parameters.AddWithValue("@qty", command3dup.Tables[0].Rows[od]["QTY"].ToString());
-                                            insertCommand2.Parameters.AddWithValue("@scannedbatchid", command3.Tables[0].Rows[n]["ScannedBatchID"].ToString());
+                                            SqlCommand updateCommand = new SqlCommand(squery44, con3);
+                                            updateCommand.Parameters.AddWithValue("@requestno", command3dup.Tables[0].Rows[od]["REQUESTNO"].ToString());
+                                            updateCommand.Parameters.AddWithValue("@materialid", command3dup.Tables[0].Rows[od]["MATERIALID"].ToString());
+                                            updateCommand.Parameters.AddWithValue("@shiptoaddressline3", command3dup.Tables[0].Rows[od]["SHIPTOADDRESSLINE3"].ToString());
+                                            updateCommand.Parameters.AddWithValue("@qty", command3dup.Tables[0].Rows[od]["QTY"].ToString());
+                                            updateCommand.Parameters.AddWithValue("@scannedbatchid", command3.Tables[0].Rows[n]["ScannedBatchID"].ToString());
                                             addquery(squery44);
                                             if (con3.State == System.Data.ConnectionState.Closed)
                                                 con3.Open();
-                                            insertCommand2.ExecuteNonQuery();
+                                            updateCommand.ExecuteNonQuery();
                                             con3.Close();
                                         }
                                         catch (Exception ex)
@@ -804,13 +804,13 @@ namespace BATCHSHIPMENTS_EOD
                                     string squery = "UPDATE xcarrier_supplier_shipments SET LATITUDE='MANIFESTEDUP' WHERE DELIVERY_NUM=@deliverynum and SHIPPING_NUM=@shippingnum";
 
 
-                                    SqlCommand insertCommand2 = new SqlCommand(squery, con3);
-                                    insertCommand2.Parameters.AddWithValue("@deliverynum", command3.Tables[0].Rows[n]["DELIVERY_NUM"].ToString());
-                                    insertCommand2.Parameters.AddWithValue("@shippingnum", command3.Tables[0].Rows[n]["SHIPPING_NUM"].ToString());
+                                    SqlCommand updateCommand = new SqlCommand(squery, con3);
+                                    updateCommand.Parameters.AddWithValue("@deliverynum", command3.Tables[0].Rows[n]["DELIVERY_NUM"].ToString());
+                                    updateCommand.Parameters.AddWithValue("@shippingnum", command3.Tables[0].Rows[n]["SHIPPING_NUM"].ToString());
                                     addquery(squery);
                                     if (con3.State == System.Data.ConnectionState.Closed)
                                         con3.Open();
-                                    insertCommand2.ExecuteNonQuery();
+                                    updateCommand.ExecuteNonQuery();
                                     con3.Close();
                                 }
                                 catch (Exception ex)
@@ -1187,13 +1187,13 @@ namespace BATCHSHIPMENTS_EOD
                                     string squery = "UPDATE xcarrier_supplier_shipments SET LATITUDE='MANIFESTEDUP' WHERE DELIVERY_NUM=@deliverynum and SHIPPING_NUM=@shippingnum";
 
 
-                                    SqlCommand insertCommand2 = new SqlCommand(squery, con3);
-                                    insertCommand2.Parameters.AddWithValue("@deliverynum", command3.Tables[0].Rows[n]["DELIVERY_NUM"].ToString());
-                                    insertCommand2.Parameters.AddWithValue("@shippingnum", command3.Tables[0].Rows[n]["SHIPPING_NUM"].ToString());
+                                    SqlCommand updateCommand = new SqlCommand(squery, con3);
+                                    updateCommand.Parameters.AddWithValue("@deliverynum", command3.Tables[0].Rows[n]["DELIVERY_NUM"].ToString());
+                                    updateCommand.Parameters.AddWithValue("@shippingnum", command3.Tables[0].Rows[n]["SHIPPING_NUM"].ToString());
                                     addquery(squery);
                                     if (con3.State == System.Data.ConnectionState.Closed)
                                         con3.Open();
-                                    insertCommand2.ExecuteNonQuery();
+                                    updateCommand.ExecuteNonQuery();
                                     con3.Close();
                                 }
                                 catch (Exception ex)
@@ -1566,11 +1566,11 @@ namespace BATCHSHIPMENTS_EOD
                                 //Add database update 
                                 try
                                 {
-                                    SqlCommand insertCommand2 = new SqlCommand("UPDATE XCARRIER_EDI_BATCH_STANDARD SET PIStatus='True' WHERE PONo=@pono", con3);
-                                    insertCommand2.Parameters.AddWithValue("@pono", command3.Tables[0].Rows[n]["PONo"].ToString());
+                                    SqlCommand updateCommand = new SqlCommand("UPDATE XCARRIER_EDI_BATCH_STANDARD SET PIStatus='True' WHERE PONo=@pono", con3);
+                                    updateCommand.Parameters.AddWithValue("@pono", command3.Tables[0].Rows[n]["PONo"].ToString());
                                     if (con3.State == System.Data.ConnectionState.Closed)
                                         con3.Open();
-                                    insertCommand2.ExecuteNonQuery();
+                                    updateCommand.ExecuteNonQuery();
                                     con3.Close();
                                 }
                                 catch (Exception ex)
@@ -1915,11 +1915,11 @@ namespace BATCHSHIPMENTS_EOD
                                     }
                                     try
                                     {
-                                        SqlCommand insertCommand2 = new SqlCommand("UPDATE XCARRIER_EDI_BATCH_STANDARD SET PIStatus='True' WHERE BatchNo=@batchno", con3);
-                                        insertCommand2.Parameters.AddWithValue("@batchno", command3.Tables[0].Rows[n]["BatchNo"].ToString());
+                                        SqlCommand updateCommand = new SqlCommand("UPDATE XCARRIER_EDI_BATCH_STANDARD SET PIStatus='True' WHERE BatchNo=@batchno", con3);
+                                        updateCommand.Parameters.AddWithValue("@batchno", command3.Tables[0].Rows[n]["BatchNo"].ToString());
                                         if (con3.State == System.Data.ConnectionState.Closed)
                                             con3.Open();
-                                        insertCommand2.ExecuteNonQuery();
+                                        updateCommand.ExecuteNonQuery();
                                         con3.Close();
                                     }
                                     catch (Exception ex)
