@@ -395,8 +395,8 @@ namespace BATCHSHIPMENTS_EOD
                                 try
                                 {
                                     Stream newStream = req11.GetRequestStream();
-                                    byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                    newStream.Write(cachefile, 0, cachefile.Length);
+                                    byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                    newStream.Write(requestbytes, 0, requestbytes.Length);
                                     newStream.Close();
                                 }
                                 catch (Exception ex)
@@ -563,8 +563,8 @@ namespace BATCHSHIPMENTS_EOD
                                     try
                                     {
                                         Stream newStream = req12.GetRequestStream();
-                                        byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                        newStream.Write(cachefile, 0, cachefile.Length);
+                                        byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                        newStream.Write(requestbytes, 0, requestbytes.Length);
                                         newStream.Close();
                                     }
                                     catch (Exception ex)
@@ -758,8 +758,8 @@ namespace BATCHSHIPMENTS_EOD
                             try
                             {
                                 Stream newStream = req11.GetRequestStream();
-                                byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                newStream.Write(cachefile, 0, cachefile.Length);
+                                byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                newStream.Write(requestbytes, 0, requestbytes.Length);
                                 newStream.Close();
                             }
                             catch (Exception ex)
@@ -888,8 +888,8 @@ namespace BATCHSHIPMENTS_EOD
                                 try
                                 {
                                     Stream newStream = req12.GetRequestStream();
-                                    byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                    newStream.Write(cachefile, 0, cachefile.Length);
+                                    byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                    newStream.Write(requestbytes, 0, requestbytes.Length);
                                     newStream.Close();
                                 }
                                 catch (Exception ex)
@@ -1129,8 +1129,8 @@ namespace BATCHSHIPMENTS_EOD
                             try
                             {
                                 Stream newStream = req11.GetRequestStream();
-                                byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                newStream.Write(cachefile, 0, cachefile.Length);
+                                byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                newStream.Write(requestbytes, 0, requestbytes.Length);
                                 newStream.Close();
                             }
                             catch (Exception ex)
@@ -1318,8 +1318,8 @@ namespace BATCHSHIPMENTS_EOD
                                 try
                                 {
                                     Stream newStream = req12.GetRequestStream();
-                                    byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                    newStream.Write(cachefile, 0, cachefile.Length);
+                                    byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                    newStream.Write(requestbytes, 0, requestbytes.Length);
                                     newStream.Close();
                                 }
                                 catch (Exception ex)
@@ -1511,8 +1511,8 @@ namespace BATCHSHIPMENTS_EOD
                             try
                             {
                                 Stream newStream = req11.GetRequestStream();
-                                byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                newStream.Write(cachefile, 0, cachefile.Length);
+                                byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                newStream.Write(requestbytes, 0, requestbytes.Length);
                                 newStream.Close();
                             }
                             catch (Exception ex)
@@ -1670,8 +1670,8 @@ namespace BATCHSHIPMENTS_EOD
                                 try
                                 {
                                     Stream newStream = req12.GetRequestStream();
-                                    byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                    newStream.Write(cachefile, 0, cachefile.Length);
+                                    byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                    newStream.Write(requestbytes, 0, requestbytes.Length);
                                     newStream.Close();
                                 }
                                 catch (Exception ex)
@@ -1858,8 +1858,8 @@ namespace BATCHSHIPMENTS_EOD
                                 try
                                 {
                                     Stream newStream = req11.GetRequestStream();
-                                    byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                    newStream.Write(cachefile, 0, cachefile.Length);
+                                    byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                    newStream.Write(requestbytes, 0, requestbytes.Length);
                                     newStream.Close();
                                 }
                                 catch (Exception ex)
@@ -2013,8 +2013,8 @@ namespace BATCHSHIPMENTS_EOD
                                     try
                                     {
                                         Stream newStream = req12.GetRequestStream();
-                                        byte[] cachefile = Encoding.UTF8.GetBytes(bodyreq);
-                                        newStream.Write(cachefile, 0, cachefile.Length);
+                                        byte[] requestbytes = Encoding.UTF8.GetBytes(bodyreq);
+                                        newStream.Write(requestbytes, 0, requestbytes.Length);
                                         newStream.Close();
                                     }
                                     catch (Exception ex)
