@@ -1025,10 +1025,10 @@ namespace BATCHSHIPMENTS_EOD
                             DataSet command5 = new DataSet();
                             DataSet command6 = new DataSet();
                             string filter = "";
-                            var firstSqlCommand7 = "";
+                            var itemquery = "";
                             string query = "";
                             query = "SELECT * FROM XCARRIER_SUPPLIER_PACKAGE_MASTER where SHIPPING_NUM=@shippingnum";
-                            firstSqlCommand7 = "";
+                            itemquery = "";
                             var firstSqlCommand6 = new SqlDataAdapter(query, mySqlConnection3);
                             firstSqlCommand6.SelectCommand.Parameters.AddWithValue("@shippingnum", command3.Tables[0].Rows[n]["SHIPPING_NUM"].ToString());
                             firstSqlCommand6.Fill(command6);
@@ -1043,8 +1043,8 @@ namespace BATCHSHIPMENTS_EOD
                             else
                                 continue; // no packages yet: nothing to invoice, the shipment stays for a later run
 
-                            firstSqlCommand7 = "select distinct ITEMNUM, sum(PARTIAL_QUANTITY)as PARTIAL_QUANTITY,PRODUCT_NUM from XCARRIER_SUPPLIER_PACKINGITEMS_MASTER where HANDLING_UNIT in (" + filter + ") group by ITEMNUM,PRODUCT_NUM";
-                            var firstSqlCommand5 = new SqlDataAdapter(firstSqlCommand7, mySqlConnection3);
+                            itemquery = "select distinct ITEMNUM, sum(PARTIAL_QUANTITY)as PARTIAL_QUANTITY,PRODUCT_NUM from XCARRIER_SUPPLIER_PACKINGITEMS_MASTER where HANDLING_UNIT in (" + filter + ") group by ITEMNUM,PRODUCT_NUM";
+                            var firstSqlCommand5 = new SqlDataAdapter(itemquery, mySqlConnection3);
                             for (int m = 0; m < command6.Tables[0].Rows.Count; m++)
                                 firstSqlCommand5.SelectCommand.Parameters.AddWithValue("@hu" + m, command6.Tables[0].Rows[m]["HANDLING_UNIT"].ToString());
                             firstSqlCommand5.Fill(command5);
